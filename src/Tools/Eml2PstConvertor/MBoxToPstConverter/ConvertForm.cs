@@ -530,7 +530,7 @@ namespace MBoxToPstConverter
                                 message = reader.ReadNextMessage();
                                 if (message != null)
                                 {
-                                    Create_Eml_Msg(message, counter++, onlyFileName);
+                                    Create_Eml_Msg(message, counter++, Program.isFolderType == false ? onlyFileName : mboxName);
                                     totalMess = totalMess + 1;
                                     showCount(totalMess);
                                     k++;
@@ -600,7 +600,7 @@ namespace MBoxToPstConverter
                 if (messagex.Subject != null && messagex.Subject != string.Empty)
                 {
                     fname = messagex.Subject.Length <= 30 ? messagex.Subject : messagex.Subject.Substring(0, 30);
-                    fname = Program.returnValidFileName(fname);
+                    fname = returnValidFileName(fname);
                     path = outPath + "\\" + fPath + "\\" + fname + "_" + count.ToString() + "." + Program.OutputType;
                 }
                 else
