@@ -28,6 +28,7 @@ namespace MBoxToPstConverter.Tests
             + "Content-Type: multipart/mixed; boundary=\"b1\"\n\n--b1\nContent-Type: text/html\n\n<p>Hi <b>Alice</b></p>\n"
             + "--b1\nContent-Type: text/plain\nContent-Disposition: attachment; filename=\"notes.txt\"\n\nattached notes\n--b1--\n\n";
         private const string Mbox = Plain + Html;
+        private const string Eml = "Subject: one\n\nbody\n";
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), "mbox-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string output;
@@ -51,6 +52,17 @@ namespace MBoxToPstConverter.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, text);
             return path;
+        }
+
+        /// <summary>
+        /// A folder "in" holding an MBox and a subfolder with an MBox and an .eml file.
+        /// </summary>
+        private string WriteFolder()
+        {
+            Write(Path.Combine("in", "top.mbox"), Plain);
+            Write(Path.Combine("in", "sub", "inbox.mbox"), Mbox);
+            Write(Path.Combine("in", "sub", "one.eml"), Eml);
+            return Path.Combine(dir, "in");
         }
 
         private static T Get<T>(ConvertForm form, string name)
@@ -178,7 +190,7 @@ namespace MBoxToPstConverter.Tests
         public void StartWithAFolderTakesEveryFileUnderIt()
         {
             string mbox = Write(Path.Combine("in", "sub", "inbox.mbox"), Mbox);
-            string eml = Write(Path.Combine("in", "one.eml"), "Subject: one\n\nbody\n");
+            string eml = Write(Path.Combine("in", "one.eml"), Eml);
             List<string> inputs = null;
             Start(new[] { Path.Combine(dir, "in") + "/" }, form => inputs = form.arr_Selected_Folders_Updated);
             Assert.True(Program.isFolderType);
@@ -229,7 +241,7 @@ namespace MBoxToPstConverter.Tests
         [Fact]
         public void SinglePstFromFilesHasAFolderForEachFile()
         {
-            string[] inputs = { Write("inbox.mbox", Mbox), Write("one.eml", "Subject: one\n\nbody\n") };
+            string[] inputs = { Write("inbox.mbox", Mbox), Write("one.eml", Eml) };
             string pst = Path.Combine(output, "all.pst");
             Start(inputs, form => Convert(form, "rdSingle", pst));
             Assert.Equal("inbox.mbox/ inbox.mbox/* inbox.mbox/* one.eml/ one.eml/*", Tree(pst));
@@ -238,24 +250,20 @@ namespace MBoxToPstConverter.Tests
         [Fact]
         public void SinglePstFromAFolderMirrorsItsTreeAndSkipsMsfAndDatFiles()
         {
-            Write(Path.Combine("in", "top.mbox"), Plain);
-            Write(Path.Combine("in", "sub", "inbox.mbox"), Mbox);
-            Write(Path.Combine("in", "sub", "one.eml"), "Subject: one\n\nbody\n");
+            string folder = WriteFolder();
             Write(Path.Combine("in", "sub", "inbox.msf"), Plain);
             Write(Path.Combine("in", "sub", "index.dat"), Plain);
             string pst = Path.Combine(output, "all.pst");
-            Start(new[] { Path.Combine(dir, "in") }, form => Convert(form, "rdSingle", pst));
+            Start(new[] { folder }, form => Convert(form, "rdSingle", pst));
             Assert.Equal("sub/ sub/* sub/inbox.mbox/ sub/inbox.mbox/* sub/inbox.mbox/* top.mbox/ top.mbox/*", Tree(pst));
         }
 
         [Fact]
         public void MultiplePstMakesOneForEachMboxAndOneForEachDirectoryOfEmlFiles()
         {
-            Write(Path.Combine("in", "top.mbox"), Plain);
-            Write(Path.Combine("in", "sub", "inbox.mbox"), Mbox);
-            Write(Path.Combine("in", "sub", "one.eml"), "Subject: one\n\nbody\n");
+            string folder = WriteFolder();
             Write(Path.Combine("in", "sub", "two.emlx"), "22\nSubject: two\n\nbody two\n<?xml version=\"1.0\"?>\n");
-            Start(new[] { Path.Combine(dir, "in") }, form => Convert(form, "rdMultiple", output));
+            Start(new[] { folder }, form => Convert(form, "rdMultiple", output));
             string[] trees = Directory.GetFiles(output, "*.pst", SearchOption.AllDirectories)
                 .Select(p => Regex.Replace(p.Substring(output.Length + 1) + ": " + Tree(p), "_\\w{3}", "_xxx")).OrderBy(t => t, StringComparer.Ordinal).ToArray();
             Assert.Equal(new[] { "Inbox_xxx.pst: Inbox_xxx/ Inbox_xxx/* Inbox_xxx/*", "Top_xxx.pst: Top_xxx/ Top_xxx/*", "sub/Sub_xxx.pst: Sub/ Sub/* Sub/*" }, trees);
