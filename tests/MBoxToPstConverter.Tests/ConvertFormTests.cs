@@ -186,6 +186,24 @@ namespace MBoxToPstConverter.Tests
             }
         }
 
+        /// <summary>
+        /// Converts 13 .eml files of one directory, given as files or as their folder, to a single PST twice
+        /// in one window; gives the number of messages in the second PST.
+        /// </summary>
+        private int ConvertTwice(bool asFolder)
+        {
+            string[] emls = Enumerable.Range(0, 13).Select(i => Write(Path.Combine("many", i + ".eml"), Eml)).ToArray();
+            string[] args = asFolder ? new[] { Path.Combine(dir, "many") } : emls;
+            string first = Path.Combine(output, "first.pst");
+            string second = Path.Combine(output, "second.pst");
+            Start(args, form =>
+            {
+                Convert(form, "rdSingle", first);
+                Convert(form, "rdSingle", second);
+            });
+            return Tree(second).Split(' ').Count(entry => entry.EndsWith("*"));
+        }
+
         [Fact]
         public void StartWithAFolderTakesEveryFileUnderIt()
         {
@@ -245,6 +263,7 @@ namespace MBoxToPstConverter.Tests
             string pst = Path.Combine(output, "all.pst");
             Start(inputs, form => Convert(form, "rdSingle", pst));
             Assert.Equal("inbox.mbox/ inbox.mbox/* inbox.mbox/* one.eml/ one.eml/*", Tree(pst));
+            Assert.Equal(13, ConvertTwice(false));
         }
 
         [Fact]
@@ -256,6 +275,7 @@ namespace MBoxToPstConverter.Tests
             string pst = Path.Combine(output, "all.pst");
             Start(new[] { folder }, form => Convert(form, "rdSingle", pst));
             Assert.Equal("sub/ sub/* sub/inbox.mbox/ sub/inbox.mbox/* sub/inbox.mbox/* top.mbox/ top.mbox/*", Tree(pst));
+            Assert.Equal(13, ConvertTwice(true));
         }
 
         [Fact]

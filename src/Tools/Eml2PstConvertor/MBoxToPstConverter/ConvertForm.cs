@@ -889,6 +889,7 @@ namespace MBoxToPstConverter
                 PersonalStorage pst = null;
                 pst = Aspose.Email.Storage.Pst.PersonalStorage.Create(OutputLocation, FileFormatVersion.Unicode);
                 showCount(0);
+                lst.Clear();
                 for (int j = 0; j < arr_Selected_Folders_Updated.Count; j++)
                 {
                     try
@@ -956,6 +957,7 @@ namespace MBoxToPstConverter
                     pst = Aspose.Email.Storage.Pst.PersonalStorage.FromFile(OutputLocation, true);
                 }
                 showCount(0);
+                lst.Clear();
                 for (int j = 0; j < arr_Selected_Folders_Updated.Count; j++)
                 {
                     try
