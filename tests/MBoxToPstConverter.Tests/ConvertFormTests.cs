@@ -187,12 +187,25 @@ namespace MBoxToPstConverter.Tests
         }
 
         /// <summary>
-        /// Converts 13 .eml files of one directory, given as files or as their folder, to a single PST twice
-        /// in one window; gives the number of messages in the second PST.
+        /// 13 .eml files in the directory "many": more than half of the 25 taken from one directory.
+        /// </summary>
+        private string[] WriteMany()
+        {
+            return Enumerable.Range(0, 13).Select(i => Write(Path.Combine("many", i + ".eml"), Eml)).ToArray();
+        }
+
+        private static int Messages(string pst)
+        {
+            return Tree(pst).Split(' ').Count(entry => entry.EndsWith("*"));
+        }
+
+        /// <summary>
+        /// Converts WriteMany's files, given as files or as their folder, to a single PST twice in one window;
+        /// gives the number of messages in the second PST.
         /// </summary>
         private int ConvertTwice(bool asFolder)
         {
-            string[] emls = Enumerable.Range(0, 13).Select(i => Write(Path.Combine("many", i + ".eml"), Eml)).ToArray();
+            string[] emls = WriteMany();
             string[] args = asFolder ? new[] { Path.Combine(dir, "many") } : emls;
             string first = Path.Combine(output, "first.pst");
             string second = Path.Combine(output, "second.pst");
@@ -201,7 +214,7 @@ namespace MBoxToPstConverter.Tests
                 Convert(form, "rdSingle", first);
                 Convert(form, "rdSingle", second);
             });
-            return Tree(second).Split(' ').Count(entry => entry.EndsWith("*"));
+            return Messages(second);
         }
 
         [Fact]
@@ -287,6 +300,12 @@ namespace MBoxToPstConverter.Tests
             string[] trees = Directory.GetFiles(output, "*.pst", SearchOption.AllDirectories)
                 .Select(p => Regex.Replace(p.Substring(output.Length + 1) + ": " + Tree(p), "_\\w{3}", "_xxx")).OrderBy(t => t, StringComparer.Ordinal).ToArray();
             Assert.Equal(new[] { "Inbox_xxx.pst: Inbox_xxx/ Inbox_xxx/* Inbox_xxx/*", "Top_xxx.pst: Top_xxx/ Top_xxx/*", "sub/Sub_xxx.pst: Sub/ Sub/* Sub/*" }, trees);
+
+            string many = Path.Combine(dir, "many-out");
+            Directory.CreateDirectory(many);
+            WriteMany();
+            Start(new[] { Path.Combine(dir, "many") }, form => Convert(form, "rdMultiple", many));
+            Assert.Equal(13, Messages(Directory.GetFiles(many, "*.pst").Single()));
         }
 
         [Fact]

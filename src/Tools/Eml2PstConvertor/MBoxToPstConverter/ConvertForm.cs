@@ -715,6 +715,7 @@ namespace MBoxToPstConverter
                 }
                 lst.Clear();
                 List<string> NewList = arr_Selected_Folders_Updated.OrderBy(o => o.ToLower()).ToList();
+                List<string> lstPST = new List<string>();
                 string BackUpparr = string.Empty;
                 bool IsNew = false;
                 string pathOldPST = string.Empty;
@@ -775,8 +776,8 @@ namespace MBoxToPstConverter
                         folderName = UpperFirst(folderName);
                         folder = pstoldX.RootFolder.GetSubFolder(folderName);
                         folder = folder != null ? pstoldX.RootFolder.GetSubFolder(folderName) : pstoldX.RootFolder.AddSubFolder(folderName);
-                        lst.Add(pth);
-                        IEnumerable<string> c = from pa in lst where pa == pth select pa;
+                        lstPST.Add(pth);
+                        IEnumerable<string> c = from pa in lstPST where pa == pth select pa;
                         int j = 0;
                         foreach (string ii in c) { j++; }
                         if (j < 26000)
