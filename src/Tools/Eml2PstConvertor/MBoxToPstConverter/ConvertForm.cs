@@ -580,7 +580,7 @@ namespace MBoxToPstConverter
                 }
             }
         }
-        private void Create_Eml_Msg(MailMessage messagex, int count, string mbox)
+        private void Create_Eml_Msg(MailMessage message, int count, string mbox)
         {
             try
             {
@@ -597,9 +597,9 @@ namespace MBoxToPstConverter
                 }
                 string fname = string.Empty;
                 string path = string.Empty; ;
-                if (messagex.Subject != null && messagex.Subject != string.Empty)
+                if (message.Subject != null && message.Subject != string.Empty)
                 {
-                    fname = messagex.Subject.Length <= 30 ? messagex.Subject : messagex.Subject.Substring(0, 30);
+                    fname = message.Subject.Length <= 30 ? message.Subject : message.Subject.Substring(0, 30);
                     fname = returnValidFileName(fname);
                     path = outPath + "\\" + fPath + "\\" + fname + "_" + count.ToString() + "." + Program.OutputType;
                 }
@@ -607,14 +607,14 @@ namespace MBoxToPstConverter
                 {
                     path = outPath + "\\" + fPath + "\\" + count.ToString() + "." + Program.OutputType;
                 }
-                string field = outPath + "\\" + fPath + "\\Attachments";
+                string attachmentsFolder = outPath + "\\" + fPath + "\\Attachments";
                 if (Program.OutputType == "html")
                 {
                     try
                     {
-                        if (Directory.Exists(field) == false)
+                        if (Directory.Exists(attachmentsFolder) == false)
                         {
-                            Directory.CreateDirectory(field);
+                            Directory.CreateDirectory(attachmentsFolder);
                         }
                     }
                     catch
@@ -624,22 +624,22 @@ namespace MBoxToPstConverter
                 if (Program.OutputType == "msg")
                 {
 
-                    messagex.Save(path, Aspose.Email.SaveOptions.DefaultMsgUnicode);
+                    message.Save(path, Aspose.Email.SaveOptions.DefaultMsgUnicode);
                 }
                 else if (Program.OutputType == "html")
                 {
-                    SaveHTML(field, messagex, path);
+                    SaveHTML(attachmentsFolder, message, path);
                     return;
                 }
                 else if (Program.OutputType == "eml")
                 {
                     Aspose.Email.EmlSaveOptions emlSaveOpt = new Aspose.Email.EmlSaveOptions(MailMessageSaveType.EmlFormat);
-                    messagex.Save(path, emlSaveOpt);
+                    message.Save(path, emlSaveOpt);
                 }
                 else
                 {
                     Aspose.Email.EmlSaveOptions emlxSaveOpt = new Aspose.Email.EmlSaveOptions(MailMessageSaveType.EmlxFormat);
-                    messagex.Save(path, emlxSaveOpt);
+                    message.Save(path, emlxSaveOpt);
                 }
             }
             catch (Exception ex)
@@ -716,11 +716,11 @@ namespace MBoxToPstConverter
                 lst.Clear();
                 List<string> NewList = arr_Selected_Folders_Updated.OrderBy(o => o.ToLower()).ToList();
                 List<string> lstPST = new List<string>();
-                string BackUpparr = string.Empty;
+                string previousDirectory = string.Empty;
                 bool IsNew = false;
                 string pathOldPST = string.Empty;
 
-                PersonalStorage pstoldX = null;
+                PersonalStorage pstOld = null;
                 for (int i = 0; i < NewList.Count; i++)
                 {
                     try
@@ -736,15 +736,15 @@ namespace MBoxToPstConverter
                         string fName = Path.GetFileNameWithoutExtension(pth);
                         fName = UpperFirst(fName);
                         IsNew = false;
-                        if (i == 0 || pth != BackUpparr)
+                        if (i == 0 || pth != previousDirectory)
                         {
-                            BackUpparr = pth;
+                            previousDirectory = pth;
                             fName = fName + "_" + Guid.NewGuid().ToString().Substring(0, 3).Trim() + ".pst";
                             IsNew = true;
                         }
                         if (IsNew == true)
                         {
-                            pstoldX?.Dispose();
+                            pstOld?.Dispose();
                         }
                         if (IsNew == true)
                         {
@@ -762,7 +762,7 @@ namespace MBoxToPstConverter
                             pathOldPST = outPath + FilePath + "\\" + fName;
                             try
                             {
-                                pstoldX = Aspose.Email.Storage.Pst.PersonalStorage.Create(pathOldPST, FileFormatVersion.Unicode);
+                                pstOld = Aspose.Email.Storage.Pst.PersonalStorage.Create(pathOldPST, FileFormatVersion.Unicode);
                             }
                             catch
                             {
@@ -774,8 +774,8 @@ namespace MBoxToPstConverter
                         pth = Path.GetDirectoryName(s);
                         folderName = Path.GetFileNameWithoutExtension(pth);
                         folderName = UpperFirst(folderName);
-                        folder = pstoldX.RootFolder.GetSubFolder(folderName);
-                        folder = folder != null ? pstoldX.RootFolder.GetSubFolder(folderName) : pstoldX.RootFolder.AddSubFolder(folderName);
+                        folder = pstOld.RootFolder.GetSubFolder(folderName);
+                        folder = folder != null ? pstOld.RootFolder.GetSubFolder(folderName) : pstOld.RootFolder.AddSubFolder(folderName);
                         lstPST.Add(pth);
                         IEnumerable<string> c = from pa in lstPST where pa == pth select pa;
                         int j = 0;
@@ -799,7 +799,7 @@ namespace MBoxToPstConverter
                 }
                 try
                 {
-                    pstoldX.Dispose();
+                    pstOld.Dispose();
                 }
                 catch
                 {
@@ -827,8 +827,8 @@ namespace MBoxToPstConverter
             {
                 if (lblTotalMails.InvokeRequired)
                 {
-                    _showCount sss = new _showCount(showCount);
-                    this.Invoke(sss, new object[] { Index });
+                    _showCount callback = new _showCount(showCount);
+                    this.Invoke(callback, new object[] { Index });
                 }
                 else
                 {
@@ -871,8 +871,8 @@ namespace MBoxToPstConverter
             {
                 if (lblMBOX.InvokeRequired)
                 {
-                    _showFileName sss = new _showFileName(showFileName);
-                    this.Invoke(sss, new object[] { mess });
+                    _showFileName callback = new _showFileName(showFileName);
+                    this.Invoke(callback, new object[] { mess });
                 }
                 else
                 {
@@ -902,18 +902,18 @@ namespace MBoxToPstConverter
                         {
                             continue;
                         }
-                        string dirInfoX = Path.GetFileName(mboxName);
+                        string onlyFileName = Path.GetFileName(mboxName);
 
-                        showFileName("Processing..." + dirInfoX);
+                        showFileName("Processing..." + onlyFileName);
 
-                        FolderInfo folder = pst.RootFolder.GetSubFolder(dirInfoX);
+                        FolderInfo folder = pst.RootFolder.GetSubFolder(onlyFileName);
                         if (folder == null)
                         {
-                            info_SingleMBox = pst.RootFolder.AddSubFolder(dirInfoX);
+                            info_SingleMBox = pst.RootFolder.AddSubFolder(onlyFileName);
                         }
                         else
                         {
-                            info_SingleMBox = pst.RootFolder.GetSubFolder(dirInfoX);
+                            info_SingleMBox = pst.RootFolder.GetSubFolder(onlyFileName);
                         }
                         CreateSingleMBox(mboxName, info_SingleMBox);
                     }
@@ -968,26 +968,26 @@ namespace MBoxToPstConverter
                         {
                             continue;
                         }
-                        string dirInfoX = Path.GetFileName(mboxName);
-                        showFileName("Processing..." + dirInfoX);
+                        string onlyFileName = Path.GetFileName(mboxName);
+                        showFileName("Processing..." + onlyFileName);
                         string s = mboxName.Trim().Replace(Program.FolderPATH + "\\", string.Empty);
                         if (s.ToLower().EndsWith(".eml") || s.ToLower().EndsWith(".emlx"))
                         {
                             s = Path.GetDirectoryName(s);
                         }
                         string[] directories = s.Split('\\');
-                        FolderInfo folderx = null;
+                        FolderInfo subFolder = null;
                         FolderInfo folder = pst.RootFolder;
                         for (int i = 0; i < directories.Length; i++)
                         {
-                            if (folderx == null)
+                            if (subFolder == null)
                             {
-                                folderx = folder;
+                                subFolder = folder;
                             }
-                            FolderInfo folderx1 = folderx.GetSubFolder(directories[i].ToString());
-                            folderx = folderx1 != null ? folderx1 : folderx.AddSubFolder(directories[i].ToString());
+                            FolderInfo existing = subFolder.GetSubFolder(directories[i].ToString());
+                            subFolder = existing != null ? existing : subFolder.AddSubFolder(directories[i].ToString());
                         }
-                        CreateSingleMBox(mboxName, folderx);
+                        CreateSingleMBox(mboxName, subFolder);
                     }
                     catch(Exception ex)
                     {
@@ -1148,12 +1148,12 @@ namespace MBoxToPstConverter
         {
             try
             {
-                string regexSearch = new string(Path.GetInvalidFileNameChars())
+                string invalidChars = new string(Path.GetInvalidFileNameChars())
                                 + new string(Path.GetInvalidPathChars());
-                char[] GG = regexSearch.ToCharArray();
-                for (int i = 0; i < GG.Length; i++)
+                char[] chars = invalidChars.ToCharArray();
+                for (int i = 0; i < chars.Length; i++)
                 {
-                    filename = filename.Replace(GG[i].ToString(), "");
+                    filename = filename.Replace(chars[i].ToString(), "");
                 }
                 return filename;
             }
