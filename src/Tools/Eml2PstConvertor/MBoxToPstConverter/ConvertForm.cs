@@ -396,7 +396,7 @@ namespace MBoxToPstConverter
                 if (mboxName.ToLower().EndsWith(".eml") || mboxName.ToLower().EndsWith(".emlx"))
                 {
                     string fDir = Path.GetDirectoryName(mboxName).ToLower().Trim();
-                    lst.Add(fDir.ToLower());
+                    lst.Add(fDir);
                     IEnumerable<string> c = from pa in lst where pa == fDir select pa;
                     int j = 0;
                     foreach (string ii in c) { j++; }
@@ -416,7 +416,6 @@ namespace MBoxToPstConverter
                     }
                     return;
                 }
-                string onlyFileName = Path.GetFileName(mboxName);
                 FileStream file = new FileStream(mboxName, FileMode.Open, FileAccess.Read);
                 MboxrdStorageReader reader = new MboxrdStorageReader(file, false);
                 MailMessage message = null;
@@ -502,7 +501,7 @@ namespace MBoxToPstConverter
                         }
 
                         string onlyFileName = Path.GetFileName(mboxName);
-                        FileStream file = new FileStream(arr_Selected_Folders_Updated[i].Trim(), FileMode.Open, FileAccess.Read);
+                        FileStream file = new FileStream(mboxName, FileMode.Open, FileAccess.Read);
                         MboxrdStorageReader reader = new MboxrdStorageReader(file, false);
                         MailMessage message = reader.ReadNextMessage();
                         int counter = 0;
@@ -596,7 +595,7 @@ namespace MBoxToPstConverter
                     Directory.CreateDirectory(outPath + fPath);
                 }
                 string fname = string.Empty;
-                string path = string.Empty; ;
+                string path = string.Empty;
                 if (message.Subject != null && message.Subject != string.Empty)
                 {
                     fname = message.Subject.Length <= 30 ? message.Subject : message.Subject.Substring(0, 30);
@@ -663,24 +662,18 @@ namespace MBoxToPstConverter
                 {
                     try
                     {
-                        string s = arr_Selected_Folders_Updated[i].ToString();
+                        string s = arr_Selected_Folders_Updated[i];
                         if (s.ToLower().EndsWith(".eml") || s.ToLower().EndsWith(".emlx"))
                         {
                             continue;
                         }
                         showFileName("Processing..." + Path.GetFileName(s));
                         string outPath = OutputLocation + "\\";
-                        string newPath = s.Replace("/", "\\");
-                        newPath = newPath.Replace("\\\\", "\\");
-                        if (Program.isFolderType == true)
-                        {
-                            newPath = newPath.ToLower().Replace(Program.FolderPATH.ToLower(), string.Empty);
-                        }
                         if (Directory.Exists(outPath) == false)
                         {
                             Directory.CreateDirectory(outPath);
                         }
-                        string fName = Path.GetFileNameWithoutExtension(arr_Selected_Folders_Updated[i].ToString());
+                        string fName = Path.GetFileNameWithoutExtension(s);
                         fName = UpperFirst(fName);
                         fName = fName + "_" + Guid.NewGuid().ToString().Substring(0, 3).Trim() + ".pst";
                         string path = outPath + "\\" + fName;
@@ -696,9 +689,9 @@ namespace MBoxToPstConverter
                         string folderName = Path.GetFileNameWithoutExtension(path);
                         folderName = UpperFirst(folderName);
                         folder = pst.RootFolder.GetSubFolder(folderName);
-                        folder = folder != null ? pst.RootFolder.GetSubFolder(folderName) : pst.RootFolder.AddSubFolder(folderName);
+                        folder = folder != null ? folder : pst.RootFolder.AddSubFolder(folderName);
                         lst.Clear();
-                        CreateSingleMBox(arr_Selected_Folders_Updated[i].ToString(), folder);
+                        CreateSingleMBox(s, folder);
                         pst.Dispose();
                         showFileName(string.Empty);
                     }
@@ -726,7 +719,7 @@ namespace MBoxToPstConverter
                     try
                     {
 
-                        string s = NewList[i].ToString();
+                        string s = NewList[i];
                         if (s.ToLower().EndsWith(".eml") == false && s.ToLower().EndsWith(".emlx") == false)
                         {
                             continue;
@@ -769,13 +762,10 @@ namespace MBoxToPstConverter
                             }
                         }
                         FolderInfo folder = null;
-                        string folderName = Path.GetFileNameWithoutExtension(pathOldPST);
-
-                        pth = Path.GetDirectoryName(s);
-                        folderName = Path.GetFileNameWithoutExtension(pth);
+                        string folderName = Path.GetFileNameWithoutExtension(pth);
                         folderName = UpperFirst(folderName);
                         folder = pstOld.RootFolder.GetSubFolder(folderName);
-                        folder = folder != null ? pstOld.RootFolder.GetSubFolder(folderName) : pstOld.RootFolder.AddSubFolder(folderName);
+                        folder = folder != null ? folder : pstOld.RootFolder.AddSubFolder(folderName);
                         lstPST.Add(pth);
                         IEnumerable<string> c = from pa in lstPST where pa == pth select pa;
                         int j = 0;
@@ -887,15 +877,14 @@ namespace MBoxToPstConverter
         {
             try
             {
-                PersonalStorage pst = null;
-                pst = Aspose.Email.Storage.Pst.PersonalStorage.Create(OutputLocation, FileFormatVersion.Unicode);
+                PersonalStorage pst = Aspose.Email.Storage.Pst.PersonalStorage.Create(OutputLocation, FileFormatVersion.Unicode);
                 showCount(0);
                 lst.Clear();
                 for (int j = 0; j < arr_Selected_Folders_Updated.Count; j++)
                 {
                     try
                     {
-                        string mboxName = arr_Selected_Folders_Updated[j].ToString();
+                        string mboxName = arr_Selected_Folders_Updated[j];
 
 
                         if (mboxName.ToLower().EndsWith(".dat") || mboxName.ToLower().EndsWith(".msf"))
@@ -913,7 +902,7 @@ namespace MBoxToPstConverter
                         }
                         else
                         {
-                            info_SingleMBox = pst.RootFolder.GetSubFolder(onlyFileName);
+                            info_SingleMBox = folder;
                         }
                         CreateSingleMBox(mboxName, info_SingleMBox);
                     }
@@ -963,7 +952,7 @@ namespace MBoxToPstConverter
                 {
                     try
                     {
-                        string mboxName = arr_Selected_Folders_Updated[j].ToString();
+                        string mboxName = arr_Selected_Folders_Updated[j];
                         if (mboxName.ToLower().EndsWith(".dat") || mboxName.ToLower().EndsWith(".msf"))
                         {
                             continue;
@@ -984,8 +973,8 @@ namespace MBoxToPstConverter
                             {
                                 subFolder = folder;
                             }
-                            FolderInfo existing = subFolder.GetSubFolder(directories[i].ToString());
-                            subFolder = existing != null ? existing : subFolder.AddSubFolder(directories[i].ToString());
+                            FolderInfo existing = subFolder.GetSubFolder(directories[i]);
+                            subFolder = existing != null ? existing : subFolder.AddSubFolder(directories[i]);
                         }
                         CreateSingleMBox(mboxName, subFolder);
                     }
@@ -1200,10 +1189,9 @@ namespace MBoxToPstConverter
                                 {
                                     break;
                                 }
-                                fileName = returnValidFileName(Path.GetFileNameWithoutExtension(attachment.Name)) + "_" + (i) + Path.GetExtension(attachment.Name);
+                                fileName = returnValidFileName(Path.GetFileNameWithoutExtension(attachment.Name)) + "_" + i + Path.GetExtension(attachment.Name);
                                 fLocation = AttFolder + "\\" + fileName;
                                 i = i + 1;
-                                continue;
                             }
                             try
                             {
